@@ -17,7 +17,7 @@ namespace Tests
 BU_: Engine Dash
 BO_ 256 EngineData: 8 Engine
  SG_ Rpm : 0|16@1+ (0.25,0) [0|16000] ""rpm"" Dash
- SG_ Temp m1 : 23|8@0- (1,-40) [-40|215] ""degC"" Dash,Engine
+ SG_ Temp m1 : 23|12@0- (1,-40) [-40|215] ""degC"" Dash,Engine
 BO_ 512 Speed: 2 Dash
  SG_ Speed : 7|16@0+ (0.01,0) [0|300] ""km/h"" Engine
 CM_ SG_ 256 Rpm ""engine speed"";
@@ -54,7 +54,7 @@ CM_ SG_ 256 Rpm ""engine speed"";
       XElement[] signals = messages[0].Elements("Signal").ToArray();
       Assert.Equal(new[] { "Rpm", "0", "16", "Intel", "false", "0.25", "0", "0", "16000", "rpm", "Dash" },
         signals[0].Attributes().Select(a => a.Value));
-      Assert.Equal(new[] { "Temp", "23", "8", "Motorola", "true", "1", "-40", "-40", "215", "degC", "Dash,Engine" },
+      Assert.Equal(new[] { "Temp", "23", "12", "Motorola", "true", "1", "-40", "-40", "215", "degC", "Dash,Engine" },
         signals[1].Attributes().Select(a => a.Value));
       Assert.Equal("Motorola", (string)messages[1].Element("Signal").Attribute("ByteOrder"));
     }

@@ -4,6 +4,20 @@ using Quavoria.WpfTools.Monitor;
 
 namespace Quavoria.DsCanLib.Utils
 {
+  public class AppSignal
+  {
+    public AppSignal(int id, string name, string unit)
+    {
+      Id = id;
+      Name = name;
+      Unit = unit;
+    }
+
+    public int Id { get; private set; }
+    public string Name { get; private set; }
+    public string Unit { get; private set; }
+  }
+
   public class CanMonitor
   {
     private TsMonitor m_monitor;
