@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using DsCanDriverShell;
 using DsCanLib;
 using Quavoria.DsCanLib.Playback;
@@ -11,7 +12,7 @@ namespace Tests
   public class LogPlaybackTests
   {
     [Fact]
-    public void LoggedFramesPlayBackToTheirChannelsInOrderAndABadLineIsSkipped()
+    public async Task LoggedFramesPlayBackToTheirChannelsInOrderAndABadLineIsSkipped()
     {
       CanLogWriter writer = new CanLogWriter();
       writer.ChannelCallback(0)(new CanMessage(0x100, new byte[] { 1 }) { Time = 1000 });
@@ -24,7 +25,7 @@ namespace Tests
       playback.AddChannel(1, CanChannelTests.Record(log, "1"), action => log.Add("1 " + action));
 
       Stopwatch clock = Stopwatch.StartNew();
-      playback.Start(writer.FileName).Wait();
+      await playback.Start(writer.FileName);
 
       Assert.Equal(new[] { "0 START_PLAYBACK", "1 START_PLAYBACK", "0 100 01", "1 200 02 A3", "0 300 ", "0 STOP_PLAYBACK", "1 STOP_PLAYBACK" }, log);
       Assert.True(clock.ElapsedMilliseconds >= 200);

@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using Discom.Project;
-using Discom.WpfTools.Tools;
-using Discom.WpfTools.Monitor;
+using Quavoria.Project;
+using Quavoria.WpfTools.Tools;
+using Quavoria.WpfTools.Monitor;
 
 using CanSnoop.CanChannel;
 using CanSnoop.SnoopStatus;

@@ -16,6 +16,7 @@ namespace Quavoria.DsCanLib.OBD
     public const uint REQUEST_ID = 0x7DF;
     public const uint ANSWER_ID = 0x7E8;
 
+    private string m_instanceName;
     private string m_key;
     private CanControl m_canControl;
     private TsMonitor m_monitor;
@@ -25,6 +26,7 @@ namespace Quavoria.DsCanLib.OBD
 
     public OBDTester(string instanceName, CanControl canControl, TsMonitor monitor)
     {
+      m_instanceName = instanceName;
       m_key = instanceName + ".ObdPids";
       m_canControl = canControl;
       m_monitor = monitor;
@@ -41,7 +43,7 @@ namespace Quavoria.DsCanLib.OBD
 
     public void ChangeSettings()
     {
-      string text = TextSettingsDialog.Edit("OBD Settings", "The service 01 PIDs (hex) asked for in turn",
+      string text = TextSettingsDialog.Edit(m_instanceName + " OBD Settings", "The service 01 PIDs (hex) asked for in turn",
         string.Join(" ", m_pids.Select(pid => pid.ToString("X2"))));
       if (text == null)
         return;
@@ -78,11 +80,11 @@ namespace Quavoria.DsCanLib.OBD
       if (cm.Id != ANSWER_ID || d.Length < 5 || d[1] != 0x41)
         return false;
       if (d[2] == 0x0C)
-        m_monitor.PrintLine(string.Format("OBD engine speed {0} rpm", (256 * d[3] + d[4]) / 4.0));
+        m_monitor.PrintLine(string.Format("{0} OBD engine speed {1} rpm", m_instanceName, (256 * d[3] + d[4]) / 4.0));
       else if (d[2] == 0x0D)
-        m_monitor.PrintLine(string.Format("OBD vehicle speed {0} km/h", d[3]));
+        m_monitor.PrintLine(string.Format("{0} OBD vehicle speed {1} km/h", m_instanceName, d[3]));
       else
-        m_monitor.PrintLine("OBD " + cm);
+        m_monitor.PrintLine(m_instanceName + " OBD " + cm);
       return false;
     }
   }
