@@ -17,7 +17,7 @@ namespace Tests
       CanControl testerChannel = CanChannelTests.OnBus("Tester"), listener = CanChannelTests.OnBus("Listener");
       listener.AddCanReadMonitor(CanChannelTests.Record(log, "L"));
       OBDTester tester = new OBDTester("ObdTest", testerChannel, null);
-      tester.SetTimer(10);
+      tester.SetTimer(50);
       tester.StartTimer();
       SpinWait.SpinUntil(() => log.Count >= 2, 2000);
       tester.Shutdown();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows.Controls;
 using DsCanAnalysis;
 using DsCanLib;
+using Quavoria.Project;
 using Quavoria.WpfTools.Monitor;
 
 namespace CanSnoop.CanChannel
@@ -16,6 +17,8 @@ namespace CanSnoop.CanChannel
     public ChannelContainer(StackPanel channelPanel, TsMonitor viewMonitor, StackPanel digInstrumentPanel,
       OnManagedCanMessageDecodedCb onDecodedCb)
     {
+      // the channels' settings errors are shown in the monitor, as DbcToXml shows them in its log
+      UiMessage.AttachMessageMonitor((text, style) => viewMonitor.PrintLine(UiMessage.MessageType(style) + " " + text));
       Channels = new List<ChannelProcessingCtrl>();
       for (int channelId = 0; channelId < 2; channelId++)
       {
