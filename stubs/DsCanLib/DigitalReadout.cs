@@ -14,14 +14,10 @@ namespace Quavoria.DsCanLib.DigitalReadout
     public ReadOutData(string name, double minimum, double maximum, string unit)
     {
       Name = name;
-      Minimum = minimum;
-      Maximum = maximum;
       Unit = unit;
     }
 
     public string Name { get; private set; }
-    public double Minimum { get; private set; }
-    public double Maximum { get; private set; }
     public string Unit { get; private set; }
     public int TimeMs { get; set; }
 
