@@ -319,7 +319,7 @@ namespace CanSnoop.CanChannel
             m_canIo = new CanIo(instanceName, channelId);
 
             m_canControl = new CanControl(instanceName, m_canIo);
-            m_canControl.Start((CanInfo.eBitrate)0xfeed);
+            m_canControl.Start((CanInfo.eBitrate)System.Enum.Parse(typeof(CanInfo.eBitrate), selectedBitRate.Value));
 	
 			m_readMonitor = new CanMonitor(viewMonitor, instanceName);
 			m_writeMonitor = new CanMonitor (viewMonitor, instanceName);
