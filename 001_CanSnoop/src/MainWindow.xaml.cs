@@ -67,7 +67,7 @@ namespace CanSnoop
       myGauge2.DataContext = game2;			
     }
   
-    // event haabdling
+    // event handling
     public void OnApplicationExit(object sender, EventArgs e)
     {
       // Channels stop first, then the status view; settings are stored last.
@@ -85,16 +85,16 @@ namespace CanSnoop
     /// Signal 0 drives the first gauge, signal 1 the second, and other ids are ignored. Values
     /// arriving before Window_Loaded creates the Game objects are dropped.
     /// </summary>
-    private void OnCanMessageDecodedCb(int m_dataId, int m_appSignalId, float value, int time)
+    private void OnCanMessageDecodedCb(int dataId, int appSignalId, float value, int time)
     {
-      if (m_appSignalId == 0)
+      if (appSignalId == 0)
       {
         if (this.game1 == null) return;
         game1.Score = value;
         m_value1 = value;
       }
       else
-        if (m_appSignalId == 1)
+        if (appSignalId == 1)
         {
           if (this.game2 == null) return;
           game2.Score = value;
