@@ -90,7 +90,7 @@ namespace CanSnoop.CanChannel
                 var rate = (CanInfo.eBitrate)System.Enum.Parse(typeof(CanInfo.eBitrate), selectedBitRate.Value);
                 // A rate whose enum value is zero leaves the channel stopped, and the saved on/off
                 // state is then not reapplied.
-                if (0 != (uint) rate)
+                if (0 != rate)
                 {
                     m_canControl.Start(rate);
                     GoOnBus(m_cpVM.CanBusEnabled);
@@ -377,11 +377,11 @@ namespace CanSnoop.CanChannel
         {
             var bRates = new Dictionary<string, string>();
 
-            var sortedString = new SortedList<int, string>();
+            var sortedRates = new SortedList<int, string>();
 
-            foreach (var name in System.Enum.GetValues(typeof(CanInfo.eBitrate)))
+            foreach (var value in System.Enum.GetValues(typeof(CanInfo.eBitrate)))
             {
-                var enumName = System.Enum.GetName(typeof(CanInfo.eBitrate), name);
+                var enumName = System.Enum.GetName(typeof(CanInfo.eBitrate), value);
                 var parts = enumName.Split('_');
 
                 var rateText = parts[1];
@@ -389,11 +389,11 @@ namespace CanSnoop.CanChannel
 
                 // SortedList.Add throws on a duplicate number, so members such as 1M and 1k, which
                 // share a number, would fail here.
-                sortedString.Add(rate, enumName);
+                sortedRates.Add(rate, enumName);
             }
 
             // Add the M sorted values to the dictionary
-            foreach (var str in sortedString.Values.Where(i => i.Contains("M")))
+            foreach (var str in sortedRates.Values.Where(i => i.Contains("M")))
             {
                 var parts = str.Split('_');
                 var key = parts[1];
@@ -402,12 +402,12 @@ namespace CanSnoop.CanChannel
 
 
             // Now add the k sorted values to the dictionary in descending order
-            foreach (var id in sortedString.Keys.OrderByDescending(i => i))
+            foreach (var id in sortedRates.Keys.OrderByDescending(i => i))
             {
-                int index = sortedString.IndexOfKey(id);
-                if (sortedString.Values[index].Contains("k"))
+                int index = sortedRates.IndexOfKey(id);
+                if (sortedRates.Values[index].Contains("k"))
                 {
-                    var enumName = sortedString.Values[index];
+                    var enumName = sortedRates.Values[index];
                     var parts = enumName.Split('_');
                     var key = parts[1];
                     bRates.Add(key, enumName);
