@@ -87,7 +87,7 @@ namespace DbcToXml
         {
           // Only the first character of the argument name is switched on, so names must differ in
           // their first letter.
-          char c = clArg.Argument.ToString().ToCharArray()[0];
+          char c = clArg.Argument[0];
           switch (c)
           {
             case 'd':

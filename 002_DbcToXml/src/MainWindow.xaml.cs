@@ -95,7 +95,7 @@ namespace DbcToXml
 
       XmlFileReader reader = new XmlFileReader("xmltestReader");
       reader.FileName.Name = fileName;
-      XElement rootNode = reader.Read();
+      reader.Read();
     }
 
     private void OnUiMessageText(string text, int style)
